@@ -5,7 +5,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
-using TRCDev.USB;
 
 namespace DORNEVIK.G1000.XPControl
 {
@@ -143,7 +142,7 @@ namespace DORNEVIK.G1000.XPControl
             buffer[1] = 2;
             buffer[2] = 0x44;
             buffer[3] = 3;
-            _ = HIDInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
+            _ = HIDDLLInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
             // Func1 and Func2 are checked only after this pause, so values the caller sets in that
             // window are the ones used.
             Thread.Sleep(500);
@@ -179,7 +178,7 @@ namespace DORNEVIK.G1000.XPControl
                             ToBigEndian(zr1, ref buffer[3], ref buffer[4]);
                             // Command 6 sets servo 1 and command 7 sets servo 2.
                             buffer[2] = 6;
-                            _ = HIDInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
+                            _ = HIDDLLInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
                         }
                         else
                         {
@@ -203,7 +202,7 @@ namespace DORNEVIK.G1000.XPControl
                             buffer[5] = 3;
                             ToBigEndian(zr2, ref buffer[3], ref buffer[4]);
                             buffer[2] = 7;
-                            _ = HIDInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
+                            _ = HIDDLLInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
                         }
                         else
                         {
@@ -273,7 +272,7 @@ namespace DORNEVIK.G1000.XPControl
             buffer[2] = Servo;
             buffer[3] = 0;
             buffer[4] = 0;
-            _ = HIDInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
+            _ = HIDDLLInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
         }
     }
 }

@@ -9,7 +9,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Runtime.InteropServices;
 
-using TRCDev.USB;
 using TRCDev.Devices;
 
 /*
@@ -453,8 +452,8 @@ namespace DORNEVIK.G1000.XPControl
 
         /// <summary>
         /// Devices already plugged in at start produce no plug message. Their handles are looked up
-        /// and read notification is enabled here. Product ids 0x02AC, 0x02AD and 0x02B0 are the
-        /// MFD, PFD and audio panel.
+        /// and handled here as if just plugged. Product ids 0x02AC, 0x02AD and 0x02B0 are the MFD,
+        /// PFD and audio panel.
         /// </summary>
         private void frmMain_Load(object sender, EventArgs e)
         {
@@ -481,13 +480,13 @@ namespace DORNEVIK.G1000.XPControl
             if (handle1 != 0 || handle2 != 0 || handle3 != 0)
             {
                 if (handle1 != 0)
-                    HIDDLLInterface.hidSetReadNotify(handle1, true);
+                    FrmMain_OnDevicePlugged(handle1);
 
                 if (handle2 != 0)
-                    HIDDLLInterface.hidSetReadNotify(handle2, true);
+                    FrmMain_OnDevicePlugged(handle2);
 
                 if (handle3 != 0)
-                    HIDDLLInterface.hidSetReadNotify(handle3, true);
+                    FrmMain_OnDevicePlugged(handle3);
             }
             else
             { 
@@ -500,13 +499,14 @@ namespace DORNEVIK.G1000.XPControl
             // Connection to the simulator starts from the timer. The first tick finds no client
             // and attempts to connect.
             timerXPRead.Enabled = true;
+            timerReadG1000.Enabled = true;
         }
 
         void FrmMain_OnGaugeRead(int DeviceHandle)
         {
-            if (TRCDev.USB.HIDInterface.hidGetVendorID(DeviceHandle) != 0x0d55) return;
+            if (HIDDLLInterface.hidGetVendorID(DeviceHandle) != 0x0d55) return;
 
-            int iPid = TRCDev.USB.HIDInterface.hidGetProductID(DeviceHandle);
+            int iPid = HIDDLLInterface.hidGetProductID(DeviceHandle);
         }
 
         /// <summary>
@@ -794,7 +794,7 @@ namespace DORNEVIK.G1000.XPControl
 
             // Read notification is enabled for every device from this vendor, including product
             // ids with no case above.
-            TRCDev.USB.HIDInterface.hidSetReadNotify(DeviceHandle, true);
+            HIDDLLInterface.hidSetReadNotify(DeviceHandle, true);
             return;
         }
 
@@ -889,7 +889,7 @@ namespace DORNEVIK.G1000.XPControl
                 //Alti
                 #region Alti
                 case 0x0286:
-                    TRCDev.USB.HIDInterface.hidRead(DeviceHandle, ref data[0]);
+                    HIDDLLInterface.hidRead(DeviceHandle, ref data[0]);
                     Alti0.BufferIn = data;
                     ProcessAlti();
                     break;
@@ -898,7 +898,7 @@ namespace DORNEVIK.G1000.XPControl
                 //Wet Compass
                 #region Wet Compass
                 case 0x028a:
-                    TRCDev.USB.HIDInterface.hidRead(DeviceHandle, ref data[0]);
+                    HIDDLLInterface.hidRead(DeviceHandle, ref data[0]);
                     WetCompass.BufferIn = data;
                     ProcessNewGauges();
                     break;
@@ -907,7 +907,7 @@ namespace DORNEVIK.G1000.XPControl
                 //VOR
                 #region Vor1
                 case 0x028d:
-                    TRCDev.USB.HIDInterface.hidRead(DeviceHandle, ref data[0]);
+                    HIDDLLInterface.hidRead(DeviceHandle, ref data[0]);
                     Vor1.BufferIn = data;
                     ProcessNewGauges();
                     break;
@@ -916,7 +916,7 @@ namespace DORNEVIK.G1000.XPControl
                 //HDG
                 #region HDG
                 case 0x0288:
-                    TRCDev.USB.HIDInterface.hidRead(DeviceHandle, ref data[0]);
+                    HIDDLLInterface.hidRead(DeviceHandle, ref data[0]);
                     Hdg.BufferIn = data;
                     ProcessNewGauges();
                     break;
@@ -1828,8 +1828,8 @@ namespace DORNEVIK.G1000.XPControl
 
         /// <summary>
         /// Runs every 5 ms on the UI thread. With a client, it reads whatever has arrived and
-        /// updates the subscriptions, gauges and Hobbs. Any failure clears the client, and the next
-        /// tick reconnects.
+        /// updates the subscriptions, gauges and Hobbs. Any failure, or a link the simulator closed,
+        /// clears the client, and the next tick reconnects.
         /// </summary>
         private void timerXPRead_Tick(object sender, EventArgs e)
         {
@@ -1840,12 +1840,15 @@ namespace DORNEVIK.G1000.XPControl
                     //Successfully connected                   
                     XPStream = XPClient.GetStream();
 
-                    if (XPStream.DataAvailable)
+                    // Readable with nothing to read means the simulator closed the link.
+                    if (XPClient.Client.Poll(0, SelectMode.SelectRead))
                     {
                         // A single Read may return a partial message or several messages.
                         // ProcessXPReadings is handed only the bytes received in this read.
                         Byte[] bytes = new Byte[XPClient.ReceiveBufferSize];
                         int length = XPStream.Read(bytes, 0, XPClient.ReceiveBufferSize);
+                        if (length == 0)
+                            throw new SocketException((int)SocketError.ConnectionReset);
                         string strRec = System.Text.Encoding.ASCII.GetString(bytes, 0, length);
 
                         //Process response messages and store data - START
