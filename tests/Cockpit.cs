@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -33,7 +35,7 @@ namespace XPControl.Tests
 
         public Cockpit(bool simulator = true)
         {
-            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            Environment.CurrentDirectory = Path.GetDirectoryName(typeof(Cockpit).Assembly.Location);
             if (simulator)
                 Simulator = new Simulator(5040, line => { lock (sent) sent.Add(line); });
 
@@ -64,16 +66,24 @@ namespace XPControl.Tests
             return Sent.Count(s => s == line);
         }
 
+        /// <summary>
+        /// Plugs a device and waits until the window has handled the plug message.
+        /// </summary>
         public int Plug(int product, int vendor = Vendor)
         {
             int handle = HIDDLLInterface.Plug(vendor, product);
             plugged.Add(handle);
+            On(() => true);
             return handle;
         }
 
+        /// <summary>
+        /// Queues a report and waits until the window has handled its read message.
+        /// </summary>
         public void Report(int handle, params byte[] report)
         {
             HIDDLLInterface.Report(handle, report);
+            On(() => true);
         }
 
         /// <summary>
@@ -95,12 +105,21 @@ namespace XPControl.Tests
         }
 
         /// <summary>
-        /// Reads a private field of frmMain on the window's thread.
+        /// Reads a field of frmMain.
         /// </summary>
         public T Get<T>(string field)
         {
-            FieldInfo info = typeof(frmMain).GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
-            return On(() => (T)info.GetValue(Form));
+            return (T)typeof(frmMain).GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(Form);
+        }
+
+        public Color Back(string label)
+        {
+            return On(() => Get<ToolStripStatusLabel>(label).BackColor);
+        }
+
+        public bool Connected()
+        {
+            return Until(() => On(() => Get<CheckBox>("chkConnected").Checked));
         }
 
         public string Text(string control)
@@ -131,11 +150,17 @@ namespace XPControl.Tests
 
         public void Dispose()
         {
-            if (ui.IsAlive)
-                Close();
-            foreach (int handle in plugged)
-                HIDDLLInterface.Unplug(handle);
-            Simulator?.Dispose();
+            try
+            {
+                if (ui.IsAlive)
+                    Close();
+            }
+            finally
+            {
+                foreach (int handle in plugged)
+                    HIDDLLInterface.Unplug(handle);
+                Simulator?.Dispose();
+            }
         }
     }
 }

@@ -56,7 +56,7 @@ namespace Stubs
                     Drop();
                 }
             }
-            catch (SocketException)
+            catch (Exception e) when (e is SocketException || e is InvalidOperationException)
             {
                 // The listener was stopped.
             }
