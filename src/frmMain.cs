@@ -1840,13 +1840,13 @@ namespace DORNEVIK.G1000.XPControl
                     //Successfully connected                   
                     XPStream = XPClient.GetStream();
 
-                    // Readable with nothing to read means the simulator closed the link.
                     if (XPClient.Client.Poll(0, SelectMode.SelectRead))
                     {
                         // A single Read may return a partial message or several messages.
                         // ProcessXPReadings is handed only the bytes received in this read.
                         Byte[] bytes = new Byte[XPClient.ReceiveBufferSize];
                         int length = XPStream.Read(bytes, 0, XPClient.ReceiveBufferSize);
+                        // Readable with nothing to read means the simulator closed the link.
                         if (length == 0)
                             throw new SocketException((int)SocketError.ConnectionReset);
                         string strRec = System.Text.Encoding.ASCII.GetString(bytes, 0, length);
