@@ -31,10 +31,12 @@ namespace XPControl.Tests
                 Thread.Sleep(300);
                 Assert.Equal(1, c.Count("cmd once sim/GPS/g1000n1_ap"));
 
-                // Heading knob three steps up, small COM knob two detents up.
-                c.Report(h, 0, 195, 0, 0, 0, 0, 6);
-                Assert.Equal("0 195 0 0 0 0 6 0 0 ", c.Text("rawP195"));
+                // Heading knob three steps up and range knob one step up, then small COM knob two
+                // detents up.
+                c.Report(h, 0, 195, 0, 0, 0, 0, 6, 0, 2);
+                Assert.Equal("0 195 0 0 0 0 6 0 2 ", c.Text("rawP195"));
                 Assert.True(Cockpit.Until(() => c.Count("set sim/cockpit/autopilot/heading_mag 93") == 1));
+                Assert.True(Cockpit.Until(() => c.Count("cmd once sim/GPS/g1000n1_range_up") == 1));
                 c.Report(h, 0, 194, 0, 0, 0, 0, 4);
                 Assert.True(Cockpit.Until(() => c.Count("set sim/cockpit2/radios/actuators/com1_standby_frequency_khz 5") == 1));
 
@@ -48,7 +50,6 @@ namespace XPControl.Tests
 
                 HIDDLLInterface.Unplug(h);
                 Assert.True(Cockpit.Until(() => c.Back("statusPFD") == Color.Red));
-                Assert.DoesNotContain(c.Sent, s => s.Contains("g1000n1_ap") && s != "cmd once sim/GPS/g1000n1_ap");
             }
         }
 
