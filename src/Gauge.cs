@@ -75,8 +75,9 @@ namespace DORNEVIK.G1000.XPControl
 
             if (!File.Exists("gaugelist.txt"))
             {
-                // Only shows a warning. Opening the missing file on the next lines still throws.
+                // Shows a warning and leaves the names unset; the gauge still runs.
                 notused = Conversions.ToBoolean(Interaction.MsgBox("Gauge list file not found.\n\rCheck your calibration.", MsgBoxStyle.Critical, "Cannot continue !"));
+                return;
             }
 
             name1 = "Not used";
@@ -165,13 +166,14 @@ namespace DORNEVIK.G1000.XPControl
                     try
                     {
                         // The checked cast throws on values outside the short range. The catch
-                        // below then skips the rest of the iteration, including the sleep.
+                        // below then skips the rest of the iteration and sleeps.
                         short zr1 = checked((short)Math.Round(frmMain.TabVal[Func1]));
                         // Writes only on change. The 32000 start value forces the first write
                         // unless the reading is exactly 32000.
                         if (zr1 != oldzr1)
                         {
                             oldzr1 = zr1;
+                            flag1 = 0;
                             buffer[0] = 0;
                             buffer[1] = 2;
                             buffer[5] = 3;
@@ -182,9 +184,8 @@ namespace DORNEVIK.G1000.XPControl
                         }
                         else
                         {
-                            // Counts iterations with no change and is not reset when the value
-                            // changes. At 100 counts (about 2 s at 20 ms per pass) the servo is
-                            // zeroed.
+                            // Counts iterations with no change since the last change. At 100
+                            // counts (about 2 s at 20 ms per pass) the servo is zeroed.
                             flag1 = (byte)unchecked((byte)(flag1 + 1));
                             if (Operators.ConditionalCompareObjectEqual(flag1, Amax, false))
                             {
@@ -197,6 +198,7 @@ namespace DORNEVIK.G1000.XPControl
                         if (zr2 != oldzr2)
                         {
                             oldzr2 = zr2;
+                            flag2 = 0;
                             buffer[0] = 0;
                             buffer[1] = 2;
                             buffer[5] = 3;
@@ -224,6 +226,7 @@ namespace DORNEVIK.G1000.XPControl
                         ProjectData.SetProjectError(ex);
                         ProjectData.ClearProjectError();
                         Log("Failed Processing");
+                        Thread.Sleep(20);
                     }
                 }
             }

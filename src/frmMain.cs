@@ -1010,6 +1010,8 @@ namespace DORNEVIK.G1000.XPControl
 
             if (b1 > 127)
             {
+                if (b2 == 0)
+                    b1 = (byte)(b1 - 1);
                 b2 = (byte)(b2 - 1);
                 b2 = (byte)(b2 ^ 255);
                 b1 = (byte)(b1 ^ 255);
@@ -1251,19 +1253,21 @@ namespace DORNEVIK.G1000.XPControl
                     // radio that button last selected.
                     if (g1000.NumCom == 1)
                     {
-                        // Each detent moves the standby frequency by 5 kHz. The value is kept in
-                        // 0..999 by wrapping. Example: 995 plus two detents gives 1005, which
-                        // wraps to 5.
+                        // Each detent moves the standby frequency by 5 kHz. The part below the MHz
+                        // is kept in 0..999 by wrapping. Example: 121995 plus two detents gives
+                        // 122005, which wraps to 121005.
+                        int mhz = com1 - com1 % 1000;
                         com1 = com1 + ((g1000.RComA - g1000.RComAPrevious) * 5);
-                        if (com1 >= 1000) { com1 = com1 - 1000; }
-                        if (com1 < 0) { com1 = com1 + 1000; }
+                        if (com1 - mhz >= 1000) { com1 = com1 - 1000; }
+                        if (com1 < mhz) { com1 = com1 + 1000; }
                         XPSet("sim/cockpit2/radios/actuators/com1_standby_frequency_khz", com1.ToString());
                     }
                     else
                     {
+                        int mhz = com2 - com2 % 1000;
                         com2 = com2 + ((g1000.RComA - g1000.RComAPrevious) * 5);
-                        if (com2 >= 1000) { com2 = com2 - 1000; }
-                        if (com2 < 0) { com2 = com2 + 1000; }
+                        if (com2 - mhz >= 1000) { com2 = com2 - 1000; }
+                        if (com2 < mhz) { com2 = com2 + 1000; }
                         XPSet("sim/cockpit2/radios/actuators/com2_standby_frequency_khz", com2.ToString());
                     }
                 }
@@ -1275,16 +1279,18 @@ namespace DORNEVIK.G1000.XPControl
                 {                    
                     if (g1000.NumCom == 1)
                     {
+                        int mhz = com1 - com1 % 1000;
                         com1 = com1 - (g1000.RComAPrevious - g1000.RComA) *5;
-                        if (com1 >= 1000) { com1 = com1 - 1000; }
-                        if (com1 < 0) { com1 = com1 + 1000; }
+                        if (com1 - mhz >= 1000) { com1 = com1 - 1000; }
+                        if (com1 < mhz) { com1 = com1 + 1000; }
                         XPSet("sim/cockpit2/radios/actuators/com1_standby_frequency_khz", com1.ToString());
                     }
                     else
                     {
+                        int mhz = com2 - com2 % 1000;
                         com2 = com2 - (g1000.RComAPrevious - g1000.RComA) *5;
-                        if (com2 >= 1000) { com2 = com2 - 1000; }
-                        if (com2 < 0) { com2 = com2 + 1000; }
+                        if (com2 - mhz >= 1000) { com2 = com2 - 1000; }
+                        if (com2 < mhz) { com2 = com2 + 1000; }
                         XPSet("sim/cockpit2/radios/actuators/com2_standby_frequency_khz", com2.ToString());
                     }
                 }
@@ -1620,12 +1626,22 @@ namespace DORNEVIK.G1000.XPControl
 
             //Altimeter - Alt and Press - START
             #region Altimeter - Alt and Press
-            float alt_ind_pilot = SubscriptionFloat["sim/cockpit2/gauges/indicators/altitude_ft_pilot"];
-            // Altitude is rounded to whole feet through a "0" format string before it is handed to
-            // the gauge as an integer target.
-            struct1.Alti_Alt = Convert.ToDouble(alt_ind_pilot.ToString("0"));
-            // Converts the barometer setting from inHg to hPa. Example: 29.92 × 33.8639 ≈ 1013.2.
-            struct1.Alti_Press = Convert.ToDouble(SubscriptionFloat["sim/cockpit2/gauges/actuators/barometer_setting_in_hg_pilot"]) * 33.8639;
+            // A missing key means the subscriptions have not been registered yet (no simulator
+            // connection). In that case the pass is abandoned, and a knob step waits for the next.
+            try
+            {
+                float alt_ind_pilot = SubscriptionFloat["sim/cockpit2/gauges/indicators/altitude_ft_pilot"];
+                // Altitude is rounded to whole feet through a "0" format string before it is handed
+                // to the gauge as an integer target.
+                struct1.Alti_Alt = Convert.ToDouble(alt_ind_pilot.ToString("0"));
+                // Converts the barometer setting from inHg to hPa. Example: 29.92 × 33.8639 ≈
+                // 1013.2.
+                struct1.Alti_Press = Convert.ToDouble(SubscriptionFloat["sim/cockpit2/gauges/actuators/barometer_setting_in_hg_pilot"]) * 33.8639;
+            }
+            catch
+            {
+                return;
+            }
             //Altimeter - Alt and Press - END
             #endregion
 
@@ -1861,6 +1877,7 @@ namespace DORNEVIK.G1000.XPControl
                 catch (Exception exp)
                 {
                     //Connection closed normally or with error
+                    XPClient.Close();
                     XPStream = null;
                     XPClient = null;
                 }
@@ -1896,12 +1913,12 @@ namespace DORNEVIK.G1000.XPControl
                 ret = ret.Replace("\n", "");
                 // The plugin's greeting line is skipped by removing its 10 characters and parsing
                 // what follows.
-                if (ret.Substring(0, 10) == "EXTPLANE 1")
+                if (ret.StartsWith("EXTPLANE 1", StringComparison.Ordinal))
                 { //RECEIVED DataRefs
                     ret = ret.Substring(10);
                     continue;
                 }
-                else if (ret.Substring(0, 2) == "ui") //ui int_value int_dataref_path
+                else if (ret.StartsWith("ui", StringComparison.Ordinal)) //ui int_value int_dataref_path
                 {
                     // Skips the two-letter tag and the space after it, leaving "dataref value...".
                     ret = ret.Substring(3);
@@ -1924,7 +1941,7 @@ namespace DORNEVIK.G1000.XPControl
                     // non-numeric value throws here.
                     this.UpdateXPInt(dataref, Convert.ToInt32(val));
                 }
-                else if (ret.Substring(0, 2) == "uf") //ui float_value float_dataref_path
+                else if (ret.StartsWith("uf", StringComparison.Ordinal)) //ui float_value float_dataref_path
                 {
                     ret = ret.Substring(3);
                     dataref = ret.Substring(0, ret.IndexOf(' '));
@@ -1944,6 +1961,12 @@ namespace DORNEVIK.G1000.XPControl
                     // the plugin also reads correctly on machines set to a comma decimal
                     // separator.
                     this.UpdateXPFloat(dataref, float.Parse(val, CultureInfo.InvariantCulture));
+                }
+                else
+                {
+                    // Anything else, such as the rest of a message split between two reads, is
+                    // skipped a character at a time up to the next tag.
+                    ret = ret.Length > 0 ? ret.Substring(1) : ret;
                 }
             }
         }

@@ -15,7 +15,7 @@ namespace XPControl.Tests
         {
             using (var c = new Cockpit())
             {
-                c.Update("uf sim/cockpit/autopilot/heading_mag 90", "ui sim/cockpit2/radios/actuators/com1_standby_frequency_khz 995");
+                c.Update("uf sim/cockpit/autopilot/heading_mag 90", "ui sim/cockpit2/radios/actuators/com1_standby_frequency_khz 121995");
                 int other = c.Plug(Pfd, 0x1234);
                 c.Report(other, 0, 193, 4);
                 Assert.Equal(Color.Red, c.Back("statusPFD"));
@@ -38,7 +38,11 @@ namespace XPControl.Tests
                 Assert.True(Cockpit.Until(() => c.Count("set sim/cockpit/autopilot/heading_mag 93") == 1));
                 Assert.True(Cockpit.Until(() => c.Count("cmd once sim/GPS/g1000n1_range_up") == 1));
                 c.Report(h, 0, 194, 0, 0, 0, 0, 4);
-                Assert.True(Cockpit.Until(() => c.Count("set sim/cockpit2/radios/actuators/com1_standby_frequency_khz 5") == 1));
+                Assert.True(Cockpit.Until(() => c.Count("set sim/cockpit2/radios/actuators/com1_standby_frequency_khz 121005") == 1));
+                // The simulator echoes the new frequency; one detent down.
+                c.Update("ui sim/cockpit2/radios/actuators/com1_standby_frequency_khz 121005");
+                c.Report(h, 0, 194, 0, 0, 0, 0, 2);
+                Assert.True(Cockpit.Until(() => c.Count("set sim/cockpit2/radios/actuators/com1_standby_frequency_khz 121000") == 1));
 
                 // NAV push, release, COM push.
                 c.Report(h, 0, 193, 0, 0, 0, 0, 1);
@@ -86,6 +90,8 @@ namespace XPControl.Tests
                     c.Report(h, 0, 193, 4);
                     Assert.Equal("0 193 4 0 0 0 0 0 0 ", c.Text("rawP193"));
                     Assert.True(Cockpit.Until(() => c.Count("cmd once sim/GPS/g1000n1_ap") == 1));
+                    HIDDLLInterface.Unplug(h);
+                    Assert.True(Cockpit.Until(() => c.Back("statusPFD") == Color.Red));
                 }
             }
             finally

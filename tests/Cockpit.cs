@@ -31,6 +31,7 @@ namespace XPControl.Tests
         public readonly Simulator Simulator;
         private readonly List<string> sent = new List<string>();
         private readonly List<int> plugged = new List<int>();
+        private readonly List<Exception> errors = new List<Exception>();
         private readonly Thread ui;
 
         public Cockpit(bool simulator = true)
@@ -42,11 +43,14 @@ namespace XPControl.Tests
             var loaded = new ManualResetEventSlim();
             ui = new Thread(() =>
             {
+                Application.ThreadException += (s, e) => { lock (errors) errors.Add(e.Exception); };
                 Form = new frmMain();
-                Form.Load += (s, e) => loaded.Set();
+                Form.Shown += (s, e) => loaded.Set();
                 Application.Run(Form);
             });
             ui.SetApartmentState(ApartmentState.STA);
+            // A hung window then fails its test instead of keeping the test run alive.
+            ui.IsBackground = true;
             ui.Start();
             Assert.True(loaded.Wait(10000), "the main window did not open");
             if (simulator)
@@ -161,6 +165,8 @@ namespace XPControl.Tests
                     HIDDLLInterface.Unplug(handle);
                 Simulator?.Dispose();
             }
+            lock (errors)
+                Assert.Empty(errors);
         }
     }
 }

@@ -26,6 +26,17 @@ namespace XPControl.Tests
         }
 
         [Fact]
+        public void Altimeter_ReadBeforeTheLink_LeavesTheProgramRunning()
+        {
+            using (var c = new Cockpit(simulator: false))
+            {
+                int h = c.Plug(0x0286);
+                c.Report(h, 0, 0, 1);
+                Assert.True(c.On(() => c.Form.Visible));
+            }
+        }
+
+        [Fact]
         public void WetCompass_GetsMagneticHeading()
         {
             using (var c = new Cockpit())

@@ -54,6 +54,18 @@ namespace XPControl.Tests
         }
 
         [Fact]
+        public void Link_StoresUpdatesPastAShortReadAndAReadStartingMidMessage()
+        {
+            using (var c = new Cockpit())
+            {
+                c.Update("ui a/b 3");
+                c.Update("ubscribed/dataref 5uf sim/flightmodel/position/indicated_airspeed 130.0");
+                Assert.True(Cockpit.Until(() => c.Get<double[]>("TabVal")[0] == 1300));
+                Assert.Equal(1, c.Count("sub sim/cockpit/electrical/battery_on"));
+            }
+        }
+
+        [Fact]
         public void Close_HaltsDevicesStopsGaugesAndClosesTheLink()
         {
             using (var c = new Cockpit())

@@ -184,7 +184,15 @@ namespace DORNEVIK.G1000.XPControl
             Message m = Message.Create(windowHandle, WM_HID, (IntPtr)kind, (IntPtr)handle);
             target.BeginInvoke((Action)(() =>
             {
-                wndProc.Invoke(target, new object[] { m });
+                try
+                {
+                    wndProc.Invoke(target, new object[] { m });
+                }
+                catch (TargetInvocationException e)
+                {
+                    // Where a message loop sends what a window procedure throws.
+                    Application.OnThreadException(e.InnerException);
+                }
                 after?.Invoke();
             }));
             return true;
