@@ -1,8 +1,6 @@
 using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -49,16 +47,16 @@ namespace DORNEVIK.G1000.XPControl
         {
             if (logger != null)
             {
-                logger((message));
+                logger(message);
             }
         }
 
         // Octets de poids fort et faible
         public static void ToBigEndian(short Source, ref byte b1, ref byte b2)
         {
-            // Conversion.Int floors the quotient, so 1000 gives b1=3 (1000/256=3.9) and b2=232
+            // The shift floors the quotient, so 1000 gives b1=3 (1000/256=3.9) and b2=232
             // (1000-768).
-            b1 = (byte)((long)Math.Round(Conversion.Int(Source / (double)256)) & 0xFF);
+            b1 = (byte)((Source >> 8) & 0xFF);
             b2 = (byte)(Source & 0xFF);
         }
 
@@ -67,8 +65,6 @@ namespace DORNEVIK.G1000.XPControl
         {
             string name1, name2;
 
-            bool notused;
-
             StreamReader listFile;
 
             // Recherche des noms associés aux fonctions A du gauge
@@ -76,7 +72,7 @@ namespace DORNEVIK.G1000.XPControl
             if (!File.Exists("gaugelist.txt"))
             {
                 // Shows a warning and leaves the names unset; the gauge still runs.
-                notused = Conversions.ToBoolean(Interaction.MsgBox("Gauge list file not found.\n\rCheck your calibration.", MsgBoxStyle.Critical, "Cannot continue !"));
+                Interaction.MsgBox("Gauge list file not found.\n\rCheck your calibration.", MsgBoxStyle.Critical, "Cannot continue !");
                 return;
             }
 
@@ -107,10 +103,8 @@ namespace DORNEVIK.G1000.XPControl
                                 name2 = lignestring.Substring(lignestring.IndexOf(";") + 1);
                             }
                         }
-                        catch (Exception ex)
+                        catch
                         {
-                            ProjectData.SetProjectError(ex);
-                            ProjectData.ClearProjectError();
                         }
                     }
 
@@ -133,7 +127,7 @@ namespace DORNEVIK.G1000.XPControl
         public void Thread_Execute()
         {
             Log("Thread_Exec()");
-            object Amax = 100;
+            const byte Amax = 100;
             byte flag1 = 0;
             byte flag2 = 0;
             short oldzr1 = 32000;
@@ -143,14 +137,14 @@ namespace DORNEVIK.G1000.XPControl
             buffer[1] = 2;
             buffer[2] = 0x44;
             buffer[3] = 3;
-            _ = HIDDLLInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
+            HIDDLLInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
             // Func1 and Func2 are checked only after this pause, so values the caller sets in that
             // window are the ones used.
             Thread.Sleep(500);
             // Function codes must be between 0 and 700 because they index frmMain.TabVal.
             if (Func1 < 0 | Func1 > 700 | (Func2 < 0 | Func2 > 700))
             {
-                var msgboxResult = Interaction.MsgBox("Problem with function code(s) of gauge " + (PID - 512).ToString(), MsgBoxStyle.Exclamation);
+                Interaction.MsgBox("Problem with function code(s) of gauge " + (PID - 512).ToString(), MsgBoxStyle.Exclamation);
                 Log("StopGauge()");
                 StopGauge();
             }
@@ -160,7 +154,7 @@ namespace DORNEVIK.G1000.XPControl
                 Build_A_name();
                 // Posted only after the name is built, so the main window can read Gauge_Name and
                 // Gauge_Func.
-                _ = PostMessage(MainWindowHandle, WM_GAUGE_STARTED, 0, 0);
+                PostMessage(MainWindowHandle, WM_GAUGE_STARTED, 0, 0);
                 while (!aborting)
                 {
                     try
@@ -180,14 +174,14 @@ namespace DORNEVIK.G1000.XPControl
                             ToBigEndian(zr1, ref buffer[3], ref buffer[4]);
                             // Command 6 sets servo 1 and command 7 sets servo 2.
                             buffer[2] = 6;
-                            _ = HIDDLLInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
+                            HIDDLLInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
                         }
                         else
                         {
                             // Counts iterations with no change since the last change. At 100
                             // counts (about 2 s at 20 ms per pass) the servo is zeroed.
-                            flag1 = (byte)unchecked((byte)(flag1 + 1));
-                            if (Operators.ConditionalCompareObjectEqual(flag1, Amax, false))
+                            flag1++;
+                            if (flag1 == Amax)
                             {
                                 Stop_Servo(1);
                                 flag1 = 0;
@@ -204,12 +198,12 @@ namespace DORNEVIK.G1000.XPControl
                             buffer[5] = 3;
                             ToBigEndian(zr2, ref buffer[3], ref buffer[4]);
                             buffer[2] = 7;
-                            _ = HIDDLLInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
+                            HIDDLLInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
                         }
                         else
                         {
-                            flag2 = (byte)unchecked((byte)(flag2 + 1));
-                            if (Operators.ConditionalCompareObjectEqual(flag2, Amax, false))
+                            flag2++;
+                            if (flag2 == Amax)
                             {
                                 Stop_Servo(2);
                                 flag2 = 0;
@@ -221,10 +215,8 @@ namespace DORNEVIK.G1000.XPControl
                     }
 
                     // Problem en chemin
-                    catch (Exception ex)
+                    catch
                     {
-                        ProjectData.SetProjectError(ex);
-                        ProjectData.ClearProjectError();
                         Log("Failed Processing");
                         Thread.Sleep(20);
                     }
@@ -275,7 +267,7 @@ namespace DORNEVIK.G1000.XPControl
             buffer[2] = Servo;
             buffer[3] = 0;
             buffer[4] = 0;
-            _ = HIDDLLInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
+            HIDDLLInterface.hidWriteEx(0xD51, PID, ref buffer[0]);
         }
     }
 }
