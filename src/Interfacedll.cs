@@ -1,11 +1,8 @@
-using Microsoft.VisualBasic.CompilerServices;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace DORNEVIK.G1000.XPControl
 {
-    [StandardModule]
-    internal sealed class Interfacedll
+    internal static class Interfacedll
     {
         /// <summary>
         /// The field order must match the native structure, because it is passed by reference.

@@ -1,4 +1,3 @@
-using Microsoft.VisualBasic;
 using System;
 using System.Threading;
 
@@ -744,8 +743,6 @@ namespace DORNEVIK.G1000.XPControl
                                     // one.
                                     NbProcessed = 0; // Let's reset the reception counter for Processed states, to be sure time separates states       
                                 }
-                                else
-                                    break;
                                 break;
                             }
 
@@ -789,8 +786,6 @@ namespace DORNEVIK.G1000.XPControl
                 }
 
                 Thread.Sleep(10);
-                continue;
-
             }
         }
 
@@ -821,8 +816,6 @@ namespace DORNEVIK.G1000.XPControl
                 // This sleep sets the polling rate at about 20 request rounds per second, plus the
                 // time spent in the writes.
                 Thread.Sleep(50);
-                continue;
-
             }
         }
     }
