@@ -51,7 +51,7 @@ namespace DORNEVIK.G1000.XPControl
             this.statusMFD = new System.Windows.Forms.ToolStripStatusLabel();
             this.statusAudio = new System.Windows.Forms.ToolStripStatusLabel();
             this.button1 = new System.Windows.Forms.Button();
-            this.textBox1 = new System.Windows.Forms.TextBox();
+            this.txtNavFromTo = new System.Windows.Forms.TextBox();
             this.textBox2 = new System.Windows.Forms.TextBox();
             this.statusBar.SuspendLayout();
             this.SuspendLayout();
@@ -231,13 +231,13 @@ namespace DORNEVIK.G1000.XPControl
             this.button1.Text = "button1";
             this.button1.UseVisualStyleBackColor = true;
             // 
-            // textBox1
+            // txtNavFromTo
             // 
-            this.textBox1.Location = new System.Drawing.Point(297, 334);
-            this.textBox1.Name = "textBox1";
-            this.textBox1.Size = new System.Drawing.Size(100, 20);
-            this.textBox1.TabIndex = 8;
-            this.textBox1.Text = "0";
+            this.txtNavFromTo.Location = new System.Drawing.Point(297, 334);
+            this.txtNavFromTo.Name = "txtNavFromTo";
+            this.txtNavFromTo.Size = new System.Drawing.Size(100, 20);
+            this.txtNavFromTo.TabIndex = 8;
+            this.txtNavFromTo.Text = "0";
             // 
             // textBox2
             // 
@@ -253,7 +253,7 @@ namespace DORNEVIK.G1000.XPControl
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(576, 522);
             this.Controls.Add(this.textBox2);
-            this.Controls.Add(this.textBox1);
+            this.Controls.Add(this.txtNavFromTo);
             this.Controls.Add(this.button1);
             this.Controls.Add(this.statusBar);
             this.Controls.Add(this.label2);
@@ -305,7 +305,7 @@ namespace DORNEVIK.G1000.XPControl
         private System.Windows.Forms.ToolStripStatusLabel statusMFD;
         private System.Windows.Forms.ToolStripStatusLabel statusAudio;
         private System.Windows.Forms.Button button1;
-        private System.Windows.Forms.TextBox textBox1;
+        private System.Windows.Forms.TextBox txtNavFromTo;
         private System.Windows.Forms.TextBox textBox2;
     }
 }

@@ -78,7 +78,7 @@ namespace DORNEVIK.G1000.XPControl
         /// fields fix the binary layout.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        public struct Struct1
+        public struct XPReadings
         {
             /// <summary>
             /// Value read from the VOR to CDI (Command Device Instrument)
@@ -1622,7 +1622,7 @@ namespace DORNEVIK.G1000.XPControl
         //////////////////// Alti ////////////////////
         private void ProcessAlti()
         {
-            Struct1 struct1 = new Struct1();
+            XPReadings readings = new XPReadings();
 
             //Altimeter - Alt and Press - START
             #region Altimeter - Alt and Press
@@ -1633,10 +1633,10 @@ namespace DORNEVIK.G1000.XPControl
                 float alt_ind_pilot = SubscriptionFloat["sim/cockpit2/gauges/indicators/altitude_ft_pilot"];
                 // Altitude is rounded to whole feet through a "0" format string before it is handed
                 // to the gauge as an integer target.
-                struct1.Alti_Alt = Convert.ToDouble(alt_ind_pilot.ToString("0"));
+                readings.Alti_Alt = Convert.ToDouble(alt_ind_pilot.ToString("0"));
                 // Converts the barometer setting from inHg to hPa. Example: 29.92 × 33.8639 ≈
                 // 1013.2.
-                struct1.Alti_Press = Convert.ToDouble(SubscriptionFloat["sim/cockpit2/gauges/actuators/barometer_setting_in_hg_pilot"]) * 33.8639;
+                readings.Alti_Press = Convert.ToDouble(SubscriptionFloat["sim/cockpit2/gauges/actuators/barometer_setting_in_hg_pilot"]) * 33.8639;
             }
             catch
             {
@@ -1647,8 +1647,8 @@ namespace DORNEVIK.G1000.XPControl
 
             if (Alti0 != null)
             {
-                Alti0.TargetAlt = Convert.ToInt32(struct1.Alti_Alt);
-                Alti0.TargetPressure = struct1.Alti_Press;
+                Alti0.TargetAlt = Convert.ToInt32(readings.Alti_Alt);
+                Alti0.TargetPressure = readings.Alti_Press;
                 Alti0.RegSetting = 0;
 
                 // RotState 1 or 2 reports one knob step up or down. It is reset to 0 once the
@@ -1692,7 +1692,7 @@ namespace DORNEVIK.G1000.XPControl
                     Vor1.LocValue = Convert.ToSByte((50.8 * SubscriptionFloat["sim/cockpit2/radios/indicators/nav1_hdef_dots_pilot"]).ToString("0"));
                     Vor1.GlideValue = Convert.ToSByte((50.8 * SubscriptionFloat["sim/cockpit2/radios/indicators/nav1_vdef_dots_pilot"]).ToString("0"));
 
-                    this.textBox1.Text = SubscriptionInt["sim/cockpit2/radios/indicators/nav1_flag_from_to_pilot"].ToString();
+                    this.txtNavFromTo.Text = SubscriptionInt["sim/cockpit2/radios/indicators/nav1_flag_from_to_pilot"].ToString();
                     Vor1.NavPos = Convert.ToByte(SubscriptionInt["sim/cockpit2/radios/indicators/nav1_flag_from_to_pilot"].ToString());
                     Vor1.GSPos = Convert.ToByte(SubscriptionInt["sim/cockpit2/radios/indicators/nav1_display_vertical"].ToString());                    
                 }

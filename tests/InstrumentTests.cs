@@ -62,13 +62,13 @@ namespace XPControl.Tests
                 Assert.Equal(-25, vor.GlideValue);
                 Assert.Equal(1, vor.NavPos);
                 Assert.Equal(1, vor.GSPos);
-                Assert.Equal("1", c.Text("textBox1"));
+                Assert.Equal("1", c.Text("txtNavFromTo"));
 
                 c.Update("uf sim/cockpit2/radios/indicators/nav1_hdef_dots_pilot 3.0", "ui sim/cockpit2/radios/indicators/nav1_flag_from_to_pilot 2");
                 c.Report(h, 0);
                 Assert.Equal(51, vor.LocValue);
                 Assert.Equal(1, vor.NavPos);
-                Assert.Equal("1", c.Text("textBox1"));
+                Assert.Equal("1", c.Text("txtNavFromTo"));
             }
         }
 
