@@ -1020,9 +1020,8 @@ namespace DORNEVIK.G1000.XPControl
             else
                 sIndicator = 1;
 
-            Int16 bo1 = (short)((((short)b1) << 8) + b2);
-            short sRet = (short)(bo1 * sIndicator);
-            return sRet;
+            Int16 bo1 = (short)((b1 << 8) + b2);
+            return (short)(bo1 * sIndicator);
         }
 
         /// <summary>
