@@ -774,13 +774,13 @@ namespace DORNEVIK.G1000.XPControl
                 buffer[0] = 0;
                 buffer[1] = 0x41;
 
-                HIDDLLInterface.hidWriteEx(VID, PID, ref (buffer[0]));
+                HIDDLLInterface.hidWriteEx(VID, PID, ref buffer[0]);
                 Thread.Sleep(10);
 
                 buffer[0] = 0;
                 buffer[1] = 0x42;
 
-                HIDDLLInterface.hidWriteEx(VID, PID, ref (buffer[0]));
+                HIDDLLInterface.hidWriteEx(VID, PID, ref buffer[0]);
 
                 Set_Led();
                 Thread.Sleep(10);
@@ -1240,7 +1240,7 @@ namespace DORNEVIK.G1000.XPControl
             {
                 buffer[4] = (byte)(buffer[4] | (1 << 7));
             }
-            HIDDLLInterface.hidWriteEx(VID, PID, ref (buffer[0]));
+            HIDDLLInterface.hidWriteEx(VID, PID, ref buffer[0]);
         }
     }
 }
